@@ -870,7 +870,7 @@ namespace DigDug
             ParseInputs(out float depth, out float length, out float width);
             GetAlignedDirections(player, out Vector3 fwdDir, out Vector3 rightDir, out float angle);
 
-            DigDugPreview.UpdatePreview(player.transform.position, fwdDir, rightDir, length, width, depth, selectedMode, selectedDirection);
+            DigDugPreview.UpdatePreview(player.transform.position, fwdDir, rightDir, depth, length, width, selectedMode, selectedDirection);
         }
 
         /// <summary>
