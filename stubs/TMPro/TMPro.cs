@@ -12,8 +12,7 @@ namespace TMPro
         Left,
         Center,
         Right,
-        MidlineLeft,
-        Midline
+        MidlineLeft
     }
 
     [Flags]

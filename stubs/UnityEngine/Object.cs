@@ -89,10 +89,6 @@ namespace UnityEngine
             }
         }
 
-        public GameObject() : this("New Game Object") { }
-
-        public GameObject gameObject => this;
-
         public bool activeSelf => _activeSelf;
 
         public bool activeInHierarchy => _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
@@ -142,11 +138,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return (T)(object)_components.FirstOrDefault(c => c is T && c);
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return _components.FirstOrDefault(c => type.IsInstanceOfType(c) && c);
         }
 
         public T GetComponentInChildren<T>()

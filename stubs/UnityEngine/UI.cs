@@ -12,8 +12,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction> _listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction call) => _listeners.Remove(call);
-        public void RemoveAllListeners() => _listeners.Clear();
 
         public void Invoke()
         {
@@ -26,8 +24,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => _listeners.Remove(call);
-        public void RemoveAllListeners() => _listeners.Clear();
 
         public void Invoke(T0 arg0)
         {
@@ -63,7 +59,6 @@ namespace UnityEngine.UI
 
     public class Selectable : MonoBehaviour
     {
-        public bool interactable = true;
         public Graphic targetGraphic;
     }
 
@@ -103,14 +98,12 @@ namespace UnityEngine.UI
 
         public float minValue;
         public float maxValue = 1f;
-        public bool wholeNumbers;
         public RectTransform fillRect;
         public RectTransform handleRect;
         public SliderEvent onValueChanged { get; } = new SliderEvent();
 
         /// <summary>
-        /// Clamped to the range, rounded when wholeNumbers is set; fires onValueChanged when it
-        /// changes.
+        /// Clamped to the range; fires onValueChanged when it changes.
         /// </summary>
         public float value
         {
@@ -118,7 +111,6 @@ namespace UnityEngine.UI
             set
             {
                 float v = Mathf.Clamp(value, minValue, maxValue);
-                if (wholeNumbers) v = Mathf.Round(v);
                 if (_value == v) return;
                 _value = v;
                 onValueChanged.Invoke(v);
@@ -159,7 +151,5 @@ namespace UnityEngine.UI
         public float minHeight = -1f;
         public float preferredWidth = -1f;
         public float preferredHeight = -1f;
-        public float flexibleWidth = -1f;
-        public float flexibleHeight = -1f;
     }
 }

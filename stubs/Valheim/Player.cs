@@ -9,7 +9,6 @@ public class Player : MonoBehaviour
 
     public static Player m_localPlayer;
     public float m_stamina = 100f;
-    public float m_maxStamina = 100f;
     public bool m_noPlacementCost;
     public float m_walkSpeed = 4f;
     private readonly Inventory m_inventory = new Inventory();

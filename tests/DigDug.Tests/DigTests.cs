@@ -89,6 +89,21 @@ namespace DigDug.Tests
         }
 
         [Fact]
+        public void TheConfigSwitchesOffStaminaAndDurabilityAndScalesTheStone()
+        {
+            Load("[General]", "EnableStaminaDrain = false", "IgnoreDurabilityLoss = true", "StoneCostMultiplier = 2");
+            Run("station piece_stonecutter 5 5", "key Mouse1", "click Wall", "click Backward");
+            Assert.Contains("Stone Cost: <color=#55FF55>10</color> / 20 available", HostCommands.ScreenText());
+
+            Run("click Build!");
+            Assert.Equal(32f, GroundAt(0f, -2f));
+            Assert.Equal(30f, GroundAt(0f, 2f));
+            Assert.Equal(10, Stone());
+            Assert.Equal(100f, Player.GetStamina());
+            Assert.Equal(100f, Player.GetCurrentWeapon().m_durability);
+        }
+
+        [Fact]
         public void AnInaccessibleCornerRefusesTheDigAndClosesThePanel()
         {
             Load();
