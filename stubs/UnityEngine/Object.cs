@@ -76,7 +76,7 @@ namespace UnityEngine
         private readonly List<Component> _components = new List<Component>();
         private bool _activeSelf = true;
 
-        public Transform transform { get; private set; }
+        public Transform transform { get; }
 
         public GameObject(string name, params Type[] components)
         {
@@ -108,16 +108,6 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
-            if (type == typeof(RectTransform))
-            {
-                // A RectTransform takes the place of the plain Transform.
-                var rt = new RectTransform();
-                rt.TakeHierarchyOf(transform);
-                _components.Remove(transform);
-                transform = rt;
-                Attach(rt);
-                return rt;
-            }
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
             if (c is MonoBehaviour mb && activeInHierarchy) mb.RunAwake();
@@ -325,17 +315,6 @@ namespace UnityEngine
             if (parent == null) return;
             parent._children.Remove(this);
             parent._children.Add(this);
-        }
-
-        internal void TakeHierarchyOf(Transform old)
-        {
-            position = old.position;
-            rotation = old.rotation;
-            localScale = old.localScale;
-            foreach (Transform child in old.Children()) child.SetParent(this, false);
-            Transform p = old.parent;
-            old.SetParent(null);
-            SetParent(p, false);
         }
     }
 
