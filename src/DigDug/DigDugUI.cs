@@ -1076,15 +1076,14 @@ namespace DigDug
 
             if (selectedDirection == 0) // Forward
             {
-                // This permission and height pass starts 0.5 m away from the player in Forward and
-                // Backward. Forward with length 4 spans 0.5 to 4.5 m.
-                alongStart = 0.5f;
-                alongEnd = finalLength + 0.5f;
+                // This permission and height pass covers the dug area: Forward with length 4 spans 0 to 4 m.
+                alongStart = 0f;
+                alongEnd = finalLength;
             }
             else if (selectedDirection == 1) // Backward
             {
-                alongStart = -finalLength - 0.5f;
-                alongEnd = -0.5f;
+                alongStart = -finalLength;
+                alongEnd = 0f;
             }
             else // Center
             {

@@ -107,22 +107,26 @@ namespace DigDug.Tests
         public void AnInaccessibleCornerRefusesTheDigAndClosesThePanel()
         {
             Load();
-            Run("ward 5 7 4", "key Mouse1", "click Dig!");
+            Run("ward 5 6 4", "key Mouse1", "click Dig!");
             Assert.Equal("Private zone", LastMessage());
             Assert.False(DigDugUI.IsVisible);
             Assert.Equal(30f, GroundAt(0f, 2f));
         }
 
-        [Fact]
-        public void ADigWhoseTargetIsAlreadyReachedIsRefused()
+        [Theory]
+        [InlineData("Forward", 1f)]
+        [InlineData("Backward", -1f)]
+        public void ADigWhoseTargetIsAlreadyReachedIsRefused(string direction, float z)
         {
             Load();
-            Run("key Mouse1", "click Center", "type Depth: 8", "click Dig!");
-            Assert.Equal(22f, GroundAt(0f, 1f));
+            Run("key Mouse1", "click " + direction, "type Depth: 8", "click Dig!");
+            Assert.Equal(22f, GroundAt(0f, z));
+            float durability = Player.GetCurrentWeapon().m_durability;
 
-            Run("key Mouse1", "click Dig!");
+            Run("key Mouse1", "click " + direction, "click Dig!");
             Assert.StartsWith("Cannot execute! The target height is already reached", LastMessage());
             Assert.True(DigDugUI.IsVisible);
+            Assert.Equal(durability, Player.GetCurrentWeapon().m_durability);
         }
 
         [Fact]
