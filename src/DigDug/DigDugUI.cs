@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using TMPro;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using ValheimShared.UI;
@@ -879,9 +880,9 @@ namespace DigDug
         /// </summary>
         private void ParseInputs(out float depth, out float length, out float width)
         {
-            if (!float.TryParse(depthStr, out depth)) depth = 4.0f;
-            if (!float.TryParse(lengthStr, out length)) length = 4.0f;
-            if (!float.TryParse(widthStr, out width)) width = 4.0f;
+            if (!float.TryParse(depthStr, NumberStyles.Float, CultureInfo.InvariantCulture, out depth)) depth = 4.0f;
+            if (!float.TryParse(lengthStr, NumberStyles.Float, CultureInfo.InvariantCulture, out length)) length = 4.0f;
+            if (!float.TryParse(widthStr, NumberStyles.Float, CultureInfo.InvariantCulture, out width)) width = 4.0f;
 
             float limit = DigDugConfig.MaxTerrainOffset.Value;
             depth = Mathf.Clamp(depth, -limit, limit);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using DigDugHost;
 using Xunit;
 
@@ -7,9 +8,12 @@ namespace DigDug.Tests
     {
         private static int Stone() => Player.GetInventory().CountItems("$item_stone");
 
-        [Fact]
-        public void DiggingLowersAndPaintsTheAreaAndTakesStaminaAndDurability()
+        [Theory]
+        [InlineData("")]
+        [InlineData("de-DE")]
+        public void DiggingLowersAndPaintsTheAreaAndTakesStaminaAndDurability(string culture)
         {
+            CultureInfo.CurrentCulture = new CultureInfo(culture);
             Load();
             float stamina = Player.GetCurrentWeapon().m_shared.m_attack.m_attackStamina;
             Run("key Mouse1", "click Dig!");

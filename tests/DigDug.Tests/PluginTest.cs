@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using DigDugHost;
 using UnityEngine;
@@ -17,6 +18,7 @@ namespace DigDug.Tests
     {
         protected readonly string ConfigDir = Path.Combine(Path.GetTempPath(), "digdug-tests", Guid.NewGuid().ToString("N"));
         protected readonly StringWriter Log = new StringWriter();
+        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
 
         protected string ConfigFile => Path.Combine(ConfigDir, DigDugPlugin.PluginGUID + ".cfg");
 
@@ -69,6 +71,7 @@ namespace DigDug.Tests
         public void Dispose()
         {
             EngineLoop.Reset();
+            CultureInfo.CurrentCulture = _culture;
             System.Console.SetOut(new StreamWriter(System.Console.OpenStandardOutput()) { AutoFlush = true });
             Directory.Delete(ConfigDir, true);
         }
