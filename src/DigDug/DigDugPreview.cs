@@ -51,16 +51,16 @@ namespace DigDug
         }
 
         /// <summary>
-        /// Mode 0 is Ramp, 2 is Frame and 3 is Trench; any other value takes the strip path.
+        /// Mode 0 is Line, 2 is Trench and 3 is Wall; any other value takes the strip path.
         /// Direction 0 extends the area ahead of the player, 1 behind, and any other value centers
         /// it. For the frame segments to line up, right must be the horizontal perpendicular of
         /// forward.
         /// </summary>
         public static void UpdatePreview(Vector3 playerPos, Vector3 forward, Vector3 right, float depth, float length, float width, int mode, int direction)
         {
-            float previewHeight = depth; // Allow full depth, including 0 for ramps
+            float previewHeight = depth; // Allow full depth, including 0
 
-            if (mode != 2) // Strip, Ramp, or Trench
+            if (mode != 2) // Line, Rectangle or Wall
             {
                 GameObject stripObj = GetOrCreatePreviewObject(0);
                 stripObj.SetActive(true);
@@ -71,16 +71,16 @@ namespace DigDug
 
                 float previewLength = length;
                 float previewWidth = width;
-                if (mode == 0) // Ramp
+                if (mode == 0) // Line
                 {
-                    // The ramp preview is always 1 m wide, whatever the width setting.
+                    // The Line preview is always 1 m wide, whatever the width setting.
                     previewWidth = 1f;
                 }
-                else if (mode == 3) // Trench
+                else if (mode == 3) // Wall
                 {
                     if (previewHeight > 0f)
                     {
-                        // A positive depth is flipped negative, so the trench box extends upward
+                        // A positive depth is flipped negative, so the wall box extends upward
                         // from playerPos.y instead of downward.
                         previewHeight = -previewHeight;
                     }
@@ -105,7 +105,7 @@ namespace DigDug
                 // depth of 0 gives a flat box.
                 stripObj.transform.localScale = new Vector3(previewWidth, Mathf.Abs(previewHeight), previewLength);
             }
-            else // Frame (4 border segments)
+            else // Trench (4 border segments)
             {
                 float borderThickness = 2f;
                 // With a 2 m border, a length or width of 4 or less would leave no interior, so a
