@@ -98,11 +98,10 @@ namespace DigDug
 		}
 
 		/// <summary>
-		/// The cast to object makes this a plain reference check. If Log is not yet assigned, the
-		/// message is dropped.
+		/// If Log is not yet assigned, the message is dropped.
 		/// </summary>
-		private static void LogError(string message) { if ((object)DigDugPlugin.Log != null) DigDugPlugin.Log.LogError(message); }
-		private static void LogWarning(string message) { if ((object)DigDugPlugin.Log != null) DigDugPlugin.Log.LogWarning(message); }
+		private static void LogError(string message) { if (DigDugPlugin.Log != null) DigDugPlugin.Log.LogError(message); }
+		private static void LogWarning(string message) { if (DigDugPlugin.Log != null) DigDugPlugin.Log.LogWarning(message); }
 
 		private static FieldInfo CacheField(Type type, string fieldName)
 		{
