@@ -1632,7 +1632,7 @@ namespace DigDug
             GUIStyle style = new GUIStyle();
             style.fontSize = 36;
             style.fontStyle = FontStyle.Bold;
-            style.normal.textColor = new Color(0.92f, 0.73f, 0.16f, 1f); // Norse gold color (EBBA2A)
+            style.normal.textColor = ValheimUiBuilder.ColorNorseGold;
             style.alignment = TextAnchor.MiddleCenter;
 
             Font nativeFont = GetNativeFont();
