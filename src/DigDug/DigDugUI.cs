@@ -931,9 +931,9 @@ namespace DigDug
                 ItemDrop.ItemData currentWeapon = player.GetCurrentWeapon();
                 if (currentWeapon != null && currentWeapon.m_shared.m_skillType == Skills.SkillType.Pickaxes)
                 {
-                    // stamina is weapon->m_shared->m_attack.m_attackStamina per swing
+                    // stamina is weapon.m_shared.m_attack.m_attackStamina per swing
                     staminaCost = currentWeapon.m_shared.m_attack.m_attackStamina * swingCount;
-                    // durability is weapon->m_shared->m_useDurabilityDrain per swing
+                    // durability is weapon.m_shared.m_useDurabilityDrain per swing
                     durabilityCost = currentWeapon.m_shared.m_useDurabilityDrain * swingCount;
                 }
             }
@@ -1430,7 +1430,7 @@ namespace DigDug
                                 float height = hmap.GetHeight(qx, qz);
                                 // DeltaH = Target - Height, compensating the existing smoothDelta,
                                 // then the level delta is clamped within maxOffset.
-                            float deltaH = finalTargetHeight - height;
+                                float deltaH = finalTargetHeight - height;
                                 // Moves any pending smooth delta into the level change and clears
                                 // it. For example, height 10, target 8 and smooth delta 0.5 give
                                 // deltaH = -2 + 0.5 = -1.5, and the smooth delta becomes 0.
@@ -1438,10 +1438,10 @@ namespace DigDug
                                 smoothDelta[idx] = 0f;
 
                                 levelDelta[idx] += deltaH;
-                            // The clamp bounds the stored level delta itself, not this step. Once
-                            // a vertex sits at ±maxOffset, further edits in that direction change
-                            // nothing.
-                            levelDelta[idx] = Mathf.Clamp(levelDelta[idx], -maxOffset, maxOffset);
+                                // The clamp bounds the stored level delta itself, not this step.
+                                // Once a vertex sits at ±maxOffset, further edits in that direction
+                                // change nothing.
+                                levelDelta[idx] = Mathf.Clamp(levelDelta[idx], -maxOffset, maxOffset);
                                 modifiedHeight[idx] = true;
                             }
 
